@@ -14,7 +14,7 @@ public abstract record AggregateCommand<T>:
 
     protected override Type EqualityContract => typeof(AggregateCommand<T>);
 
-    public AggregateCommand(AggregateID<T> id, BasePermission permission) : base(id)
+    public AggregateCommand(AggregateID<T> id, BasePermission permission = null) : base(id)
     {
         IssuedBy = UserProjection.CurrentUser?.UserID.ID ?? Guid.Empty;
         RequiredPermission = permission;
