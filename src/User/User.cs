@@ -216,6 +216,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.User
                     break;
 
                 case UserInfoChanged:
+                case UserCustomInfoChanged:
                 case UserRolesSet:
                 case UserLoggedIn:
                 case UserLoggedOut:
