@@ -30,7 +30,7 @@ public abstract record AggregateCommand<T>:
         UserProjection.UserEntry? userData = Projection<UserProjection>.Instance[new AggregateID<User.User>(IssuedBy)];
         if (userData == null)
         {
-            throw new Exception($"no user is logged in, but ${GetType()} requires permissions");
+            throw new Exception($"no user is logged in, but {GetType()} requires permissions");
         }
 
         if (!userData.HasPermission(RequiredPermission))
