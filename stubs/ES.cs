@@ -63,6 +63,16 @@ internal static class EventHistory
             projection(@event);
         }
     }
+
+    /// <summary>
+    /// Calls the target's private On(argument's type); false when it has no such handler.
+    /// </summary>
+    internal static bool TryInvokeOn(object target, object argument, out object? result)
+    {
+        MethodInfo? handler = target.GetType().GetMethod("On", BindingFlags.Instance | BindingFlags.NonPublic, [argument.GetType()]);
+        result = handler?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, [argument], null);
+        return handler != null;
+    }
 }
 
 /// <summary>
@@ -91,11 +101,7 @@ public abstract class Projection<T> where T : Projection<T>, new()
         }
     }
 
-    private void Handle(IEvent @event)
-    {
-        MethodInfo? handler = typeof(T).GetMethod("On", BindingFlags.Instance | BindingFlags.NonPublic, [@event.GetType()]);
-        handler?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, [@event], null);
-    }
+    private void Handle(IEvent @event) => EventHistory.TryInvokeOn(this, @event, out _);
 }
 
 public class BCException<T> : Exception

@@ -1,6 +1,5 @@
 // Stand-in for the event-sourcing framework the library is built on (namespace ALBELOR.MQ):
 // sends a command to its aggregate in memory and hands the events to the projections.
-using System.Reflection;
 using ALBELOR.ES;
 
 namespace ALBELOR.MQ;
@@ -36,10 +35,11 @@ public static class CommandBus
                 }
             }
 
-            MethodInfo handler = typeof(T).GetMethod("On", BindingFlags.Instance | BindingFlags.NonPublic, [command.GetType()])
-                ?? throw new InvalidOperationException($"{typeof(T).Name} has no handler for {command.GetType().Name}.");
-            var result = (IEnumerable<IInfrastructureEvent>)handler.Invoke(aggregate, BindingFlags.DoNotWrapExceptions, null, [command], null)!;
-            List<IInfrastructureEvent> events = result.ToList();
+            if (!EventHistory.TryInvokeOn(aggregate, command, out object? result))
+            {
+                throw new InvalidOperationException($"{typeof(T).Name} has no handler for {command.GetType().Name}.");
+            }
+            List<IInfrastructureEvent> events = ((IEnumerable<IInfrastructureEvent>)result!).ToList();
 
             foreach (IInfrastructureEvent @event in events)
             {
