@@ -78,6 +78,10 @@ public class UserTests
         Login(id, "token");
         Assert.Throws<BCException<User>>(() => Login(id, "own"));
 
+        // a token emailed before the application restarted, made by an earlier process
+        CommandBus.Send(new ChangeOwnUserPasswordWithToken(id, "emailed", "emailed", "uVB5+jF6v6RvJBJWuTQTgBZbKyIfvEiR8nldPxbg2WJjaJiArZ4+1BM8pTfDtA==", default));
+        Login(id, "emailed");
+
         CommandBus.Send(new ChangeUserPassword(id, "set"));
         Login(id, "set");
         Assert.Throws<BCException<User>>(() => Login(id, "token"));

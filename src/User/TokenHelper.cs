@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Diagnostics.CodeAnalysis;
 
@@ -8,7 +10,7 @@ using Logging;
 
 public static class TokenHelper
 {
-    private static readonly Dictionary<string, byte> Purposes = new();
+    private static readonly ConcurrentDictionary<string, byte> Purposes = new();
 
     public static string ChangePasswordOrCreateLoginPurpose { get; } = "change pw or create login";
 
@@ -22,7 +24,7 @@ public static class TokenHelper
     // DateTime.UtcNow.ToBinary() is Int64 of 8 byte length
     private const int TimestampLength = 8;
 
-    // purposes for tokens are encoded as 1 byte
+    // purposes for tokens are encoded as 1 byte, the first byte of the purpose's SHA-256 hash, so every process agrees on it
     private const int PurposeLength = 1;
 
     private const int PayloadStartIndex = TimestampLength + PurposeLength;
@@ -65,7 +67,13 @@ public static class TokenHelper
                     Log.Error("maximum count of different token purposes reached");
                     return null;
                 }
-                Purposes.Add(purpose, purposeByte = (byte)purposeCount);
+                purposeByte = PurposeByte(purpose);
+                if (Purposes.Any(kvp => kvp.Value == purposeByte && kvp.Key != purpose))
+                {
+                    Log.Error("token purpose " + purpose + " has the same byte as another purpose");
+                    return null;
+                }
+                Purposes.TryAdd(purpose, purposeByte);
             }
         }
 
@@ -89,7 +97,7 @@ public static class TokenHelper
         DateTime tokenCreation = DateTime.FromBinary(BitConverter.ToInt64(token, 0));
         // checking purpose consistency
         Byte tokenPurposeByte = token[TimestampLength];
-        if (!Purposes.TryGetValue(purpose, out Byte purposeByte) || tokenPurposeByte != purposeByte)
+        if (tokenPurposeByte != PurposeByte(purpose))
         {
             string? tokenPurpose = Purposes.FirstOrDefault(kvp => kvp.Value == tokenPurposeByte).Key;
             Log.Info($"token purpose mismatch, token is for " + (tokenPurpose ?? "[null]") + ", validity is checked for " + purpose);
@@ -99,6 +107,8 @@ public static class TokenHelper
         payload = JsonSerializer.Deserialize<T>(token.AsSpan()[PayloadStartIndex..]);
         return validityPeriod == default || tokenCreation.Add(validityPeriod) > DateTime.UtcNow;
     }
+
+    private static byte PurposeByte(string purpose) => SHA256.HashData(Encoding.UTF8.GetBytes(purpose))[0];
 
     // Encrypts a byte array using AES
     private static byte[] EncryptToken(byte[] token)
