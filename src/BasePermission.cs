@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+
 namespace ALBELOR.ContextComponents.UserManagement.BC;
 
 using ES;
@@ -11,7 +13,7 @@ public class BasePermission : ITransferObject
 
     protected BasePermission(string permission) => Permission = permission;
 
-    private static readonly Dictionary<Type, BasePermission[]> AllPermissionsCache = new();
+    private static readonly ConcurrentDictionary<Type, BasePermission[]> AllPermissionsCache = new();
     public static BasePermission ManageUsers => new ("ManageUsers");
     public static BasePermission ManageRoles => new ("ManageRoles");
 
@@ -37,7 +39,7 @@ public class BasePermission : ITransferObject
                 .Select(p => p.GetValue(null)).OfType<BasePermission>()
                 .ToArray();
 
-            AllPermissionsCache.Add(typeof(T), setOfPermissions);
+            AllPermissionsCache.TryAdd(typeof(T), setOfPermissions);
 
             return setOfPermissions;
         }
