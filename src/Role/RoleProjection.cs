@@ -27,22 +27,22 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
         {
             return Roles.Values.Where(r =>
             {
-                bool filtered1r = false;
-                bool filtered2r = false;
-                bool filtered3r = false;
+                bool enabledMatches = false;
+                bool closedMatches = false;
+                bool adminRoleMatches = false;
 
                 // Compares against the negated disabled flag, since entries store disabled rather
                 // than enabled.
                 if (enabled == null || enabled.Value == !r.IsDisabled)
-                    filtered1r = true;
+                    enabledMatches = true;
 
                 if (closed == null || closed.Value == r.IsClosed)
-                    filtered2r = true;
+                    closedMatches = true;
 
                 if (adminRole == null || adminRole.Value == (r.RoleID == Role.AdminRoleID))
-                    filtered3r = true;
+                    adminRoleMatches = true;
 
-                return filtered1r && filtered2r && filtered3r;
+                return enabledMatches && closedMatches && adminRoleMatches;
             });
         }
 
