@@ -4,11 +4,7 @@ using ALBELOR.Logging;
 using ALBELOR.MQ;
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text.Json;
 
-using reg = ALBELOR.ContextComponents.UserManagement.BC.Role.Command;
 using static ALBELOR.ES.ValidationHelper;
 
 namespace ALBELOR.ContextComponents.UserManagement.BC.Role
@@ -29,7 +25,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
         private bool IsDisabled = false;
         private bool IsClosed = false;
 
-        IEnumerable<IInfrastructureEvent> On(reg.OpenRole cmd)
+        IEnumerable<IInfrastructureEvent> On(Command.OpenRole cmd)
         {
             // Placed first, so an attempt on the administrator role fails with the admin error
             // even when other checks would also fail.
@@ -44,7 +40,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
                 );
         }
 
-        IEnumerable<IInfrastructureEvent> On(reg.ChangeRole cmd)
+        IEnumerable<IInfrastructureEvent> On(Command.ChangeRole cmd)
         {
             CheckAdminRoleID(cmd.ID);
             AssertExists(IsExisting, cmd.ID);
@@ -56,7 +52,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
                 Permissions: cmd.Permissions
                 );
         }
-        IEnumerable<IInfrastructureEvent> On(reg.DisableRole cmd)
+        IEnumerable<IInfrastructureEvent> On(Command.DisableRole cmd)
         {
             CheckAdminRoleID(cmd.ID);
             AssertExists(IsExisting, cmd.ID);
@@ -69,7 +65,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
                 );
         }
 
-        IEnumerable<IInfrastructureEvent> On(reg.EnableRole cmd)
+        IEnumerable<IInfrastructureEvent> On(Command.EnableRole cmd)
         {
             CheckAdminRoleID(cmd.ID);
             AssertExists(IsExisting, cmd.ID);
@@ -82,7 +78,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
                 );
         }
 
-        IEnumerable<IInfrastructureEvent> On(reg.CloseRole cmd)
+        IEnumerable<IInfrastructureEvent> On(Command.CloseRole cmd)
         {
             CheckAdminRoleID(cmd.ID);
             // A closed role can never be closed again, and no handler here reopens it.
@@ -111,14 +107,14 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.Role
             {
                 // Name and permissions are not needed for command checks, so this event changes no
                 // aggregate state.
-                case RoleChanged _: break;
+                case RoleChanged: break;
                 case RoleOpened open:
                     ID = open.ID;
                     IsExisting = true;
                     break;
-                case RoleEnabled e: IsDisabled = false; break;
-                case RoleDisabled x: IsDisabled = true; break;
-                case RoleClosed c: IsClosed = true; break;
+                case RoleEnabled: IsDisabled = false; break;
+                case RoleDisabled: IsDisabled = true; break;
+                case RoleClosed: IsClosed = true; break;
                 default:
                     string err = $"{@event.GetType().FullName} {(@event as IAggregateEvent)?.ID}";
                     Log.Error(err);
