@@ -75,7 +75,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.User
 
             if (!TokenHelper.IsValidToken<string>(cmd.Token, TokenHelper.ChangePasswordOrCreateLoginPurpose, cmd.ValidityPeriod, out _))
             {
-                throw new BCException<User>(Translation.TokenIvalid, cmd.ID);
+                throw new BCException<User>(Translation.TokenInvalid, cmd.ID);
             }
 
             if (cmd.NewPassword != cmd.RepeatedNewPassword)
@@ -254,7 +254,7 @@ namespace ALBELOR.ContextComponents.UserManagement.BC.User
             public static InternationalString UsernameTaken = InternationalString.T("Username is already taken.", "Benutzername ist bereits vergeben.");
             public static InternationalString RepeatPasswordNoMatch = InternationalString.T("Repeated password does not match.", "Kennwort stimmt nicht überein.");
             public static InternationalString OldPasswordNotCorrect = InternationalString.T("Old password is not correct.", "Altes Password ist nicht korrekt.");
-            public static InternationalString TokenIvalid = InternationalString.T("Token invalid.", "Token ungültig.");
+            public static InternationalString TokenInvalid = InternationalString.T("Token invalid.", "Token ungültig.");
             public static InternationalString NewPasswordNoMatch = InternationalString.T("Repeated new password does not match with new password.", "Wiederholtes neues Passwort stimmt nicht mit dem neuen Passwort überein.");
             public static InternationalString IncorrectPassword = InternationalString.T("Incorrect Password.", "Falsches Passwort.");
         }
