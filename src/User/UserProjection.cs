@@ -44,7 +44,7 @@ public class UserProjection : Projection<UserProjection>
   /// Only enabled, non-removed accounts match; several may share a name, so callers receive a
   /// sequence.
   /// </summary>
-  public IEnumerable<UserEntry> GetUsersByLoginName(string name) => EnabledUsers.Where(item => string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase));
+  public IEnumerable<UserEntry> GetUsersByLoginName(string name) => EnabledUsers.Where(item => string.Equals(item.Name, name, NameComparison));
 
   public int Count => Users.Count;
 
