@@ -14,7 +14,7 @@ public static class TokenHelper
 
     public static string ChangePasswordOrCreateLoginPurpose { get; } = "change pw or create login";
 
-    private readonly static byte[] Key = Guid.Parse("00000000-0000-0000-0000-000000000000").ToByteArray();
+    private readonly static byte[] Key = Guid.Empty.ToByteArray();
 
     // AES-GCM nonce and authentication tag lengths in bytes
     private const int NonceLength = 12;
@@ -31,8 +31,8 @@ public static class TokenHelper
 
     public static string? CreateToken<T>(T payload, string purpose)
     {
-        byte[]? encryptedBytes = CreateTokenInternal(payload, purpose);
-        return encryptedBytes == null ? null : Convert.ToBase64String(EncryptToken(encryptedBytes));
+        byte[]? tokenBytes = CreateTokenInternal(payload, purpose);
+        return tokenBytes == null ? null : Convert.ToBase64String(EncryptToken(tokenBytes));
     }
 
     public static bool IsValidToken<T>(string encryptedToken, string purpose, TimeSpan validityPeriod, [NotNullWhen(true)] out T? payload)
@@ -57,7 +57,7 @@ public static class TokenHelper
             return null;
         }
         // get or assign purpose byte to purpose string
-        if (!Purposes.TryGetValue(purpose, out Byte purposeByte))
+        if (!Purposes.TryGetValue(purpose, out byte purposeByte))
         {
             lock (Purposes)
             {
@@ -96,11 +96,11 @@ public static class TokenHelper
         ArgumentException.ThrowIfNullOrWhiteSpace(purpose);
         DateTime tokenCreation = DateTime.FromBinary(BitConverter.ToInt64(token, 0));
         // checking purpose consistency
-        Byte tokenPurposeByte = token[TimestampLength];
+        byte tokenPurposeByte = token[TimestampLength];
         if (tokenPurposeByte != PurposeByte(purpose))
         {
             string? tokenPurpose = Purposes.FirstOrDefault(kvp => kvp.Value == tokenPurposeByte).Key;
-            Log.Info($"token purpose mismatch, token is for " + (tokenPurpose ?? "[null]") + ", validity is checked for " + purpose);
+            Log.Info("token purpose mismatch, token is for " + (tokenPurpose ?? "[null]") + ", validity is checked for " + purpose);
             return false;
         }
         // read token to valid JSON string and create T from its contents
