@@ -1,5 +1,3 @@
-using System.Text;
-
 namespace ALBELOR.ContextComponents.UserManagement.BC;
 
 using ES;
@@ -11,8 +9,6 @@ public abstract record AggregateCommand<T>:
     IVerifiableCommand
 {
     private readonly BasePermission RequiredPermission;
-
-    protected override Type EqualityContract => typeof(AggregateCommand<T>);
 
     public AggregateCommand(AggregateID<T> id, BasePermission permission = null) : base(id)
     {
@@ -40,39 +36,4 @@ public abstract record AggregateCommand<T>:
 
         return true;
     }
-
-    public override string ToString()
-    {
-        StringBuilder builder = new();
-        _ = builder.Append(nameof(AggregateCommand<T>));
-        _ = builder.Append(" { ");
-        if (PrintMembers(builder))
-        {
-            _ = builder.Append(' ');
-        }
-        _ = builder.Append('}');
-        return builder.ToString();
-    }
-
-    protected override bool PrintMembers(StringBuilder builder)
-    {
-        return base.PrintMembers(builder);
-    }
-    
-    public override int GetHashCode()
-    {
-        unchecked
-        {
-            return (base.GetHashCode() * -1521134295) + EqualityComparer<BasePermission>.Default.GetHashCode(RequiredPermission);
-        }
-    }
-    
-    public virtual bool Equals(AggregateCommand<T>? other)
-    {
-        return ReferenceEquals(this, other) || (base.Equals(other) && EqualityComparer<BasePermission>.Default.Equals(RequiredPermission, other.RequiredPermission));
-    }
-    
-    protected AggregateCommand(AggregateCommand<T> original)
-        : base(original) =>
-        RequiredPermission = original.RequiredPermission;
 }
