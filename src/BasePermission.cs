@@ -19,15 +19,15 @@ public class BasePermission : ITransferObject
 
     public static IEnumerable<BasePermission> AllPermissions<T>() where T : BasePermission
     {
-        if (AllPermissionsCache.TryGetValue(typeof(T), out BasePermission[]? AllPermissions))
+        if (AllPermissionsCache.TryGetValue(typeof(T), out BasePermission[]? cachedPermissions))
         {
-            return AllPermissions;
+            return cachedPermissions;
         }
         lock (AllPermissionsCache)
         {
-            if (AllPermissionsCache.TryGetValue(typeof(T), out AllPermissions))
+            if (AllPermissionsCache.TryGetValue(typeof(T), out cachedPermissions))
             {
-                return AllPermissions;
+                return cachedPermissions;
             }
             BasePermission[] setOfPermissions =
                 typeof(T)
